@@ -5,6 +5,7 @@ namespace jalnera
     using System.Collections.Generic;
     using System.IO.Ports;
     using System.Management;
+    using System.Text.RegularExpressions;
     using System.Windows;
     using System.Windows.Documents;
     using System.Windows.Media;
@@ -16,6 +17,8 @@ namespace jalnera
         private SerialPortController       kontrolerPortuCOM;
         private List<tb_button>            lista_tb_buttonow;
 
+        private KontrolkiInterfejsu        kontrolkiInterfejsu;
+        private Skroty                     skroty                         = new Skroty();
         private History                    historia                       = new History();
 
         private FlowDocument               mcFlowDoc                      = new FlowDocument();
@@ -34,6 +37,8 @@ namespace jalnera
             kontrolerPortuCOM = new SerialPortController(odbiorDanychZPortu);
             kontrolerPortuCOM.PrzypiszDelegataRozlaczenia(ui_Rozlaczenie);
             kontrolerPortuCOM.WykrywajRozlaczenie(true);
+            kontrolkiInterfejsu = new KontrolkiInterfejsu(sp_przyciski, ui_wyslij);
+            skroty.PrzypiszFunkcjeObslugi(ui_wyslij);
             odswiezListePortowCOM();
             bindowanie_ustawien();
             cb_parity.SelectedIndex    = 0;
@@ -328,6 +333,7 @@ namespace jalnera
         }
         private void b_rozlacz1_Click(object sender, RoutedEventArgs e)
         {
+            kontrolerPortuCOM.Rozlacz();
         }
         private void ui_mb_ProblemZPolaczeniem()
         {
@@ -363,7 +369,11 @@ namespace jalnera
         private void generuj_roznice_czasow()
         {
             string          text         = new TextRange(Commdata.Document.ContentStart, Commdata.Document.ContentEnd).Text;
-            MessageBox.Show(text);
+            string[]        czesci       = Regex.Split(text, @"\[(\d\d:\d\d:\d\d\.\d\d\d)\] ");   // tekst, czas, tekst, czas, tekst...
+            string          roznice      = "";
+            for (int i = 3; i < czesci.Length; i += 2)
+                roznice += (DateTime.ParseExact(czesci[i], "HH:mm:ss.fff", null) - DateTime.ParseExact(czesci[i - 2], "HH:mm:ss.fff", null)).TotalMilliseconds + " ms  " + czesci[i + 1].Trim() + System.Environment.NewLine;
+            MessageBox.Show(roznice);
         }
 
         private void mi_generuj_roznice_czasow_Click(object sender, RoutedEventArgs e)
@@ -455,7 +465,7 @@ namespace jalnera
 
         private void b_wczytaj_przyciski_Click(object sender, RoutedEventArgs e)
         {
-            ui_odczytaj_plik_kontrolek_i_podziel_na_linie();
+            kontrolkiInterfejsu.Utworz(ui_odczytaj_plik_kontrolek_i_podziel_na_linie());
         }
 
         private void Window_KeyDown(object sender, System.Windows.Input.KeyEventArgs e)
@@ -463,6 +473,14 @@ namespace jalnera
             if(e.Key == System.Windows.Input.Key.F12)
             {
                 cb_wpis.Focus();
+            }
+            else if (System.Windows.Input.Keyboard.Modifiers.HasFlag(System.Windows.Input.ModifierKeys.Control))
+            {
+                skroty.DodajSkrot(e, cb_wpis.Text);
+            }
+            else
+            {
+                skroty.ObslugaSkrotow(e);
             }
         }
 

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Windows.Controls;
 using System.Windows;
 using System.IO.Ports;
+using System.Text.RegularExpressions;
 
 namespace jalnera
 {
@@ -36,17 +37,22 @@ namespace jalnera
 
     public class KontrolkiInterfejsu
     {
+        public delegate void DelegatWyslij(string text);
+
         List<tb_button> lista_tb_buttonow;
         StackPanel panelKontrolek;
+        DelegatWyslij delegatWyslij = null;
 
-        public KontrolkiInterfejsu(StackPanel panel)
+        public KontrolkiInterfejsu(StackPanel panel, DelegatWyslij wyslij)
         {
             panelKontrolek = panel;
+            delegatWyslij = wyslij;
         }
 
         private void button_bez_parametrow_wyslij(object sender, RoutedEventArgs e)
         {
             string komenda = (sender as Button).Tag.ToString();
+            delegatWyslij(komenda);
         }
 
         public UIElement[] DekodujButton(string[] skladowe)
@@ -87,7 +93,9 @@ namespace jalnera
             int id = int.Parse((sender as Button).Tag.ToString());
 
             string text = lista_tb_buttonow[id].text;
-            text = text.Replace("*", lista_tb_buttonow[id].textboxes[0].Text);
+            foreach (TextBox pole in lista_tb_buttonow[id].textboxes)
+                text = new Regex(@"\*").Replace(text, m => pole.Text, 1);
+            delegatWyslij(text);
         }
 
 
@@ -145,6 +153,7 @@ namespace jalnera
         public bool Utworz(string[] kontrolkiOpisy)
         {
             lista_tb_buttonow = new List<tb_button>();
+            panelKontrolek.Children.Clear();
 
             foreach (string kontrolka in kontrolkiOpisy)
             {
@@ -160,6 +169,7 @@ namespace jalnera
 
                     case "TEXTBOX":
                         elementy = DekodujTextbox(skladowe);
+                        WstawKontrolkiNaPanel(panelKontrolek, elementy);
                         break;
                     
                 }
