@@ -80,18 +80,27 @@ namespace jalnera.Tests
         }
 
         [Fact]
-        public void Rozlacz_WywolujeDelegataRozlaczenia()
+        public void RozlaczIReconnect_BezZglaszaniaUtratyPolaczenia()
         {
             using ParaPty pty = new ParaPty();
             ManualResetEventSlim rozlaczono = new ManualResetEventSlim();
             SerialPortController kontroler = new SerialPortController(text => { });
             kontroler.PrzypiszDelegataRozlaczenia(() => rozlaczono.Set());
             kontroler.WykrywajRozlaczenie(true);
+            using SerialPort urzadzenie = new SerialPort(pty.B, 115200) { ReadTimeout = 1500 };
+            urzadzenie.Open();
 
             Assert.True(kontroler.InicjalizujPortIPolacz(new uart_ustawienie { nazwa_portu = pty.A }));
             kontroler.Rozlacz();
 
-            Assert.True(rozlaczono.Wait(limit));
+            kontroler.wyslij("AT");
+            Assert.Throws<TimeoutException>(() => urzadzenie.ReadByte());
+            Assert.False(rozlaczono.IsSet);
+
+            Assert.True(kontroler.Reconnect());
+            kontroler.wyslij("AT");
+            Assert.Equal('A', urzadzenie.ReadChar());
+            kontroler.Rozlacz();
         }
     }
 }

@@ -151,6 +151,7 @@ namespace jalnera
             try
             {
                 serialPort.Open();
+                timerRozlaczenieKonfiguruj();
                 zwrot = true;
             }
             catch
@@ -196,6 +197,8 @@ namespace jalnera
 
         public void Rozlacz()
         {
+            timerRozlaczenie.Enabled = false;
+
             try
             {
                 serialPort.Close();
