@@ -24,7 +24,7 @@ namespace jalnera
             skrotObsluga = obsluga;
         }
 
-        private int PozycjePrzycisku(KeyEventArgs e)
+        private int PozycjaPrzycisku(KeyEventArgs e)
         {
             return Array.IndexOf(przyciskiSkrotow, e.Key);
         }
@@ -46,7 +46,7 @@ namespace jalnera
         {
             try
             {
-                WywolajObsluge(PozycjePrzycisku(e));
+                WywolajObsluge(PozycjaPrzycisku(e));
             }
             catch
             {
@@ -61,7 +61,7 @@ namespace jalnera
 
         public void DodajSkrot(KeyEventArgs e,string komenda)
         {
-            int pozycja = PozycjePrzycisku(e);
+            int pozycja = PozycjaPrzycisku(e);
             if (pozycja < 0) { return; }
                 
             komendySkrotow[pozycja] = komenda;

@@ -35,7 +35,7 @@ namespace jalnera
 
         public Zakonczenie_linii zakonczenie_linii { get; set; } = Zakonczenie_linii.brak_zakonczenia;
 
-        public void z_testu(string napis)
+        public void z_tekstu(string napis)
         {
             string[] skladniki = napis.Split('|');
 
@@ -50,7 +50,7 @@ namespace jalnera
             bity_stopu = (StopBits)System.Enum.Parse(typeof(StopBits), skladniki[7]);
         }
 
-        public string do_teskstu()
+        public string do_tekstu()
         {
             string napis = "";
 

@@ -19,13 +19,13 @@ namespace jalnera.Tests
                 parzystosc        = Parity.Even,
                 bity_stopu        = StopBits.Two
             };
-            string napis = ustawienie.do_teskstu();
+            string napis = ustawienie.do_tekstu();
 
             uart_ustawienie z_konstruktora = new uart_ustawienie(napis);
-            uart_ustawienie z_testu        = new uart_ustawienie();
-            z_testu.z_testu(napis);
+            uart_ustawienie z_tekstu       = new uart_ustawienie();
+            z_tekstu.z_tekstu(napis);
 
-            foreach (uart_ustawienie odczytane in new[] { z_konstruktora, z_testu })
+            foreach (uart_ustawienie odczytane in new[] { z_konstruktora, z_tekstu })
             {
                 Assert.Equal("Modem", odczytane.nazwa);
                 Assert.Equal("COM7", odczytane.nazwa_portu);
